@@ -137,9 +137,7 @@ namespace TaltaLin.HelpFunc {
                 rk.DeleteValue(Key_name);
                 for (int i = 0; i < s_name.Length; i++)
                 {
-                    // IndexOf matches substrings, so every entry that contains Program_name is
-                    // dropped, not only exact matches. Removing "App" also drops "MyApp".
-                    if (s_name[i].IndexOf(Program_name) == -1)
+                    if (!s_name[i].Equals(Program_name))
                         Set_OEM_Key(s_name[i], Key_name);
                 }
             }
