@@ -11,6 +11,7 @@ namespace TaltaLin.HelpFunc
         public bool ctrl;
         public bool alt;
         public bool shift;
+        public bool writable;
 
         public GKeyEventArgs(Key key, bool ctrl, bool alt, bool shift)
         {
