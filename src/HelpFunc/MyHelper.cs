@@ -53,6 +53,7 @@ namespace TaltaLin.HelpFunc {
             // missing or unsupported file.
             if(imgOriginal.Width<=longSide && imgOriginal.Height<=longSide)
             {
+                imgOriginal.Dispose();
                 return "";
             }
 
@@ -80,7 +81,10 @@ namespace TaltaLin.HelpFunc {
                                                     Path.GetFileNameWithoutExtension(strFilePath),
                                                     tmpSuffixName,
                                                     Path.GetExtension(strFilePath));
-            bmpResized.Save(newfile);
+            // The picture is saved in the format of the file it was read from.
+            bmpResized.Save(newfile, imgOriginal.RawFormat);
+            bmpResized.Dispose();
+            imgOriginal.Dispose();
 
             return newfile;
         }
@@ -169,6 +173,8 @@ namespace TaltaLin.HelpFunc {
             // use the view that matches the process bitness.
             RegistryKey hklm= RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             RegistryKey rk = hklm.OpenSubKey("software\\gigabyte\\appcenter", RegistryKeyPermissionCheck.ReadSubTree);
+            if(rk==null)
+                hklm.Close();
             if(key_name.Equals("color"))
             {
                 if(rk==null)
