@@ -73,8 +73,13 @@ namespace TaltaLin.HelpFunc
         }
         public void Dispose()
         {
-            // Stop runs before the flag is set; otherwise its disposed check would throw.
+            // A second call does nothing. Stop runs before the flag is set; otherwise its disposed
+            // check would throw.
+            if (_disposed)
+                return;
             Stop();
+            watcher.EventArrived -= watcher_EventArrived;
+            watcher.Dispose();
             _disposed = true;
             GC.SuppressFinalize(this);
         }
