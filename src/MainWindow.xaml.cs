@@ -33,9 +33,12 @@ namespace TaltaLin
         private bool BootState;
         private WqlEventChange wqlPStart;
         private WqlEventChange wqlPStop;
-        private GKeyEventArgs Boostkey;
-        private GKeyEventArgs Restorekey;
+        // Without ps.xml the hotkeys stay unset (Key.None) until the user types them.
+        private GKeyEventArgs Boostkey = new GKeyEventArgs(Key.None, false, false, false);
+        private GKeyEventArgs Restorekey = new GKeyEventArgs(Key.None, false, false, false);
         private Thread workThread;
+        // Each Boost or Restore pass runs after the one before it, never beside it.
+        private Task boostTask = Task.FromResult(0);
         private HwndSource hsource;
 
 		private UIAssocate _UIRES=new UIAssocate();
@@ -127,19 +130,22 @@ namespace TaltaLin
             int pid = Convert.ToInt32(e.NewEvent.Properties["ProcessID"].Value);
 
             PSList plstatus = null;
-            foreach(var ps in _pslist)
+            // This handler runs on a WMI event thread. The search and the removal are marshalled
+            // because the collection is bound to the UI, which also clears and refills it.
+            Dispatcher.Invoke(() =>
             {
-                if (ps.id == pid)
+                foreach(var ps in _pslist)
                 {
-                    plstatus = ps;
-                    break;
+                    if (ps.id == pid)
+                    {
+                        plstatus = ps;
+                        break;
+                    }
                 }
-            }
+            });
 
             if (plstatus != null)
             {
-                // This handler runs on a WMI event thread. The removal is marshalled because the
-                // collection is bound to the UI.
                 Dispatcher.Invoke(() => _pslist.Remove(plstatus));
             }
         }
@@ -172,6 +178,9 @@ namespace TaltaLin
             PSList psl = new PSList();
             try
             {
+                // As in the scan at load, only processes in this user's session are listed.
+                if (process.SessionId != Process.GetCurrentProcess().SessionId)
+                    return;
                 psl.psName2 = process.MainModule.FileVersionInfo.FileDescription;
                 // Bytes are divided twice by 1024 to get MB. For example, 157286400 gives "150 MB"
                 // and 1572864 gives "1.5 MB".
@@ -742,7 +751,16 @@ namespace TaltaLin
                 StreamReader sr = new StreamReader(fs);
                 XmlDocument XDoc = new XmlDocument();
                 XDoc.XmlResolver = null;
-                XDoc.Load(sr);
+                // The file is closed as soon as it is read, also when it does not parse, so the
+                // hotkey boxes can save to it later.
+                try
+                {
+                    XDoc.Load(sr);
+                }
+                finally
+                {
+                    sr.Close();
+                }
                 // The expected layout is GAME/Version with a show attribute, GAME/SVR whose
                 // children carry a service name, and BOOST and RESTORE elements with scan, ctrl,
                 // alt and shift.
@@ -820,8 +838,6 @@ namespace TaltaLin
                     sb.Append(tmpkey.ToString());
                     RHK.Text = sb.ToString();
                     kh.RestoreKey = Restorekey.key;
-
-                    sr.Close();
                 }
             }
             return true;
@@ -925,8 +941,8 @@ namespace TaltaLin
                 sshow.Visibility = Visibility.Collapsed;
                 sstop.Visibility = Visibility.Collapsed;
             }
-            Task task = new Task(() => DoBoost(BootState));
-            task.Start();
+            bool state = BootState;
+            boostTask = boostTask.ContinueWith(t => DoBoost(state));
             if (BootState)
             {
                 GoBtn.Visibility = Visibility.Collapsed;
@@ -950,15 +966,19 @@ namespace TaltaLin
                 float tmpv = 0;
                 int svrcount = 0;
                 // This snapshot of the selected entries is kept after the kill, so the restore
-                // pass knows which executables to relaunch.
+                // pass knows which executables to relaunch. It is taken on the dispatcher, which
+                // changes the list as programs start and stop.
                 psrecord.Clear();
-                foreach (var item in _pslist)
+                Dispatcher.Invoke(() =>
                 {
-                    if (item.IsSelected)
+                    foreach (var item in _pslist)
                     {
-                        psrecord.Add(item);
+                        if (item.IsSelected)
+                        {
+                            psrecord.Add(item);
+                        }
                     }
-                }
+                });
 
                 foreach (var item in psrecord)
                 {
@@ -1035,8 +1055,16 @@ namespace TaltaLin
                     if (CheckSamePath(srecord, item.runPath))
                         continue;
                     
-                    // The pause spaces out the launches, one relaunch at a time.
-                    Process.Start(item.runPath);
+                    // The pause spaces out the launches, one relaunch at a time. A program that
+                    // cannot be started again is skipped, so the services and power plan are
+                    // still restored.
+                    try
+                    {
+                        Process.Start(item.runPath);
+                    }
+                    catch
+                    {
+                    }
                     Thread.Sleep(100);
                     srecord.Add(item.runPath);
                 }

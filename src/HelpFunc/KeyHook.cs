@@ -72,11 +72,12 @@ namespace TaltaLin.HelpFunc
             if (nCode >= 0 && (wParam == (IntPtr)WM_KEYDOWN || wParam == (IntPtr)WM_SYSKEYDOWN))
             {
                 // The first field of KBDLLHOOKSTRUCT is the virtual-key code. Both keys are tested
-                // on their own, since they may share a key with other modifiers.
+                // on their own, since they may share a key with other modifiers. Keys that WPF has
+                // no name for read as Key.None, the value of a hotkey not yet set, and match neither.
                 Key key = KeyInterop.KeyFromVirtualKey(Marshal.ReadInt32(lParam));
-                if (key == BoostKey)
+                if (key != Key.None && key == BoostKey)
                     OnKeyPress(BoostKeyPress, key);
-                if (key == RestoreKey)
+                if (key != Key.None && key == RestoreKey)
                     OnKeyPress(RestoreKeyPress, key);
             }
             // The key is always handed on, so the program with the focus still gets it.
