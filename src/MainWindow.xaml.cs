@@ -30,7 +30,7 @@ namespace TaltaLin
 	/// </summary>
 	public partial class MainWindow 
 	{
-        private bool BootState;
+        private bool BoostState;
         private WqlEventChange wqlPStart;
         private WqlEventChange wqlPStop;
         // Without ps.xml the hotkeys stay unset (Key.None) until the user types them.
@@ -368,7 +368,7 @@ namespace TaltaLin
         {
             // The restore hotkey acts only while boosted, and the boost hotkey only while not, so
             // one press can never run the same direction twice.
-            if (!BootState)
+            if (!BoostState)
                 return;
             if (Restorekey.key == e.key && Restorekey.alt == e.alt &&
                 Restorekey.ctrl == e.ctrl && Restorekey.shift == e.shift)
@@ -379,7 +379,7 @@ namespace TaltaLin
 
         private void kh_BoostKeyPress(object sender, GKeyEventArgs e)
         {	      
-            if (BootState)
+            if (BoostState)
                 return;
             if (Boostkey.key == e.key && Boostkey.alt == e.alt &&
                 Boostkey.ctrl == e.ctrl && Boostkey.shift == e.shift)
@@ -495,9 +495,9 @@ namespace TaltaLin
                     XDoc.Load(m_path);
                     XmlNode xmlnode = XDoc.SelectSingleNode("descendant::BOOST");
                     if (xmlnode == null) return;
-                    int scanCode = KeyInterop.VirtualKeyFromKey(Boostkey.key);
+                    int virtualKey = KeyInterop.VirtualKeyFromKey(Boostkey.key);
                     var xe = (XmlElement)xmlnode;
-                    xe.SetAttribute("scan", scanCode.ToString());
+                    xe.SetAttribute("scan", virtualKey.ToString());
                     if(Boostkey.alt)
                         xe.SetAttribute("alt","1");
                     else
@@ -536,9 +536,9 @@ namespace TaltaLin
                     XDoc.Load(m_path);
                     XmlNode xmlnode = XDoc.SelectSingleNode("descendant::RESTORE");
                     if (xmlnode == null) return;
-                    int scanCode = KeyInterop.VirtualKeyFromKey(Restorekey.key);
+                    int virtualKey = KeyInterop.VirtualKeyFromKey(Restorekey.key);
                     var xe = (XmlElement)xmlnode;
-                    xe.SetAttribute("scan", scanCode.ToString());
+                    xe.SetAttribute("scan", virtualKey.ToString());
                     if (Restorekey.alt)
                         xe.SetAttribute("alt", "1");
                     else
@@ -711,8 +711,8 @@ namespace TaltaLin
         {
             // A boost still in effect is undone on this thread first, so killed programs and
             // stopped services come back before the app exits.
-            if(BootState)
-                DoBoost(!BootState);
+            if(BoostState)
+                DoBoost(!BoostState);
 
 
             wqlPStop.Stop();
@@ -926,12 +926,12 @@ namespace TaltaLin
 
 		private void GoBtn_Click(object sender, RoutedEventArgs e)
 		{
-            // The Boost and Restore buttons share this handler. The toggled BootState alone
+            // The Boost and Restore buttons share this handler. The toggled BoostState alone
             // decides the direction, and it is flipped before the task captures it.
-            BootState = !BootState;
+            BoostState = !BoostState;
             InfoLayout.Visibility = Visibility.Collapsed;
             AniLayout.Visibility = Visibility.Visible;
-            if (BootState)
+            if (BoostState)
             {
                 sshow.Visibility = Visibility.Visible;
                 sstop.Visibility = Visibility.Visible;
@@ -941,9 +941,9 @@ namespace TaltaLin
                 sshow.Visibility = Visibility.Collapsed;
                 sstop.Visibility = Visibility.Collapsed;
             }
-            bool state = BootState;
+            bool state = BoostState;
             boostTask = boostTask.ContinueWith(t => DoBoost(state));
-            if (BootState)
+            if (BoostState)
             {
                 GoBtn.Visibility = Visibility.Collapsed;
                 ReBtn.Visibility = Visibility.Visible;
@@ -1101,7 +1101,7 @@ namespace TaltaLin
                 // The balloon appears only while the app is in the tray.
                 if (NotifyIcon.Visible)
                 {
-                    if (BootState)
+                    if (BoostState)
                         NotifyIcon.BalloonTipText = "Optimizer operation OK!!!";
                     else
                         NotifyIcon.BalloonTipText = "Revert operation OK!!!";
