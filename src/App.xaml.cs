@@ -11,7 +11,7 @@ namespace TaltaLin
     public partial class App : Application
     {
         // MainWindow.WndProc shows the window again when this message arrives.
-        private const int WM_SHOWTALTALIN = 2457;
+        internal const int WM_SHOWTALTALIN = 2457;
 
         // Held for the life of the process, so a second start finds it taken.
         private static Mutex single;

@@ -342,7 +342,7 @@ namespace TaltaLin
             {
                 // When this message arrives, a window hidden to the tray is shown again, or a
                 // minimized one is restored.
-                case 2457:
+                case App.WM_SHOWTALTALIN:
                     if (NotifyIcon.Visible)
                     {
                         this.Visibility = Visibility.Visible; 
@@ -360,8 +360,7 @@ namespace TaltaLin
             return IntPtr.Zero;
         }
 
-        private System.Collections.ObjectModel.ObservableCollection<PSList> _pslist = 
-            new System.Collections.ObjectModel.ObservableCollection<PSList>();
+        private ObservableCollection<PSList> _pslist = new ObservableCollection<PSList>();
 
 
         private void kh_RestoreKeyPress(object sender, GKeyEventArgs e)
@@ -882,7 +881,7 @@ namespace TaltaLin
             var lvitem = FindAncestor<ListBoxItem>(item);
             PSList pt = (PSList)lvitem.Content;
 
-            if (item.IsChecked == true && item.IsChecked != null)
+            if (item.IsChecked == true)
             {
                 var task = new Task(delegate()
                 {
@@ -996,7 +995,6 @@ namespace TaltaLin
                 }
 
                 svrrecord.Clear();
-                Action dosvr=null;
                 for (int i = 0; i < svrlist.Count; i++)
                 {
                     string kname = svrlist[i];
@@ -1024,15 +1022,14 @@ namespace TaltaLin
                     {
                     }
                     Thread.Sleep(100);
-                    Dispatcher.Invoke(
-                        dosvr ?? (dosvr = () =>
+                    Dispatcher.Invoke(() =>
                         {
                             scount.Text = svrcount.ToString();
                             smemfree.Text = memfree.ToString("###.#");
                             tmpv = i + 1;
                             tmpv = tmpv / svrlist.Count * 100;
                             spercent.Text = tmpv.ToString("###.#") + " %";
-                        }));
+                        });
                     Thread.Sleep(100);
                 }
                 ClearRAM();
@@ -1047,7 +1044,6 @@ namespace TaltaLin
                 });
 
                 List<string> srecord = new List<string>();
-                srecord.Clear();
                 foreach (var item in psrecord)
                 {
                     // Paths are de-duplicated case-insensitively, so a program that had several
@@ -1069,7 +1065,6 @@ namespace TaltaLin
                     srecord.Add(item.runPath);
                 }
 
-                Action doback=null;
                 for (int i = 0; i < svrrecord.Count; i++)
                 {
                     try
@@ -1081,13 +1076,12 @@ namespace TaltaLin
                     {
                     }
                     Thread.Sleep(100);
-                    Dispatcher.Invoke(
-                      doback ?? (doback = () =>
+                    Dispatcher.Invoke(() =>
                       {
                           float tmpv = i + 1;
                           tmpv = tmpv / svrrecord.Count * 100;
                           spercent.Text = tmpv.ToString("###.#") + " %";
-                      }));
+                      });
 
                 }
                 SetPowerScheme(0);
