@@ -27,8 +27,7 @@ namespace TaltaLin.HelpFunc {
                 // The "_Total" instance is the load summed over all processors. SingleOrDefault
                 // throws if more than one row matches.
                 var sumCPU = from x in allCPUInfo where x.Name.ToString() == "_Total" select x.Usage;
-                var SumCPU_ = sumCPU.SingleOrDefault();
-                return SumCPU_.ToString()+" %";
+                return sumCPU.SingleOrDefault().ToString()+" %";
             }
         }
 

@@ -14,21 +14,13 @@ namespace TaltaLin.HelpFunc
     /// </summary>
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      try
-      {
-        // A null value returns null before any cast is tried.
-        if (value == null)
-        {
-          return null;
-        }
-      }
-      catch
+      // A null value returns null before any cast is tried.
+      if (value == null)
       {
         return null;
       }
 
-      // The parameter must be null or a string. Any other type throws here, because the try block
-      // above covers only the null check.
+      // The parameter must be null or a string. Any other type throws here.
       string source = (string)parameter;
       // With no parameter the result is a SolidColorBrush. With any parameter it is a pack URI
       // string, so the binding target must accept the type its mode returns.
